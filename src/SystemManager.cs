@@ -159,6 +159,18 @@ namespace Undying.GameSystem
 
         private void OnDrawGizmos()
         {
+            for (int i = 0; i < systems.Count; i++)
+            {
+                systems[i]?.DrawGizmos();
+            }
+        }
+
+        private void OnGUI()
+        {
+            for (int i = 0; i < systems.Count; i++)
+            {
+                systems[i]?.DrawGUI();
+            }
         }
 
         private void OnApplicationQuit()
