@@ -21,7 +21,7 @@ namespace Undying.GameSystem
         /// Guards OnStartRunning so modules are started exactly once, on the first Update or
         /// LateUpdate after Running turns on.
         /// </summary>
-        private bool alrealdyRunning = false;
+        private bool alreadyRunning = false;
 
         private void Awake()
         {
@@ -95,9 +95,9 @@ namespace Undying.GameSystem
 
             // Checked again in LateUpdate because StartRunning may be called after this frame's
             // Update, in which case modules are started there first.
-            if (!alrealdyRunning)
+            if (!alreadyRunning)
             {
-                alrealdyRunning = true;
+                alreadyRunning = true;
                 OnStartRunning();
             }
 
@@ -127,9 +127,9 @@ namespace Undying.GameSystem
             if (!Running)
                 return;
 
-            if (!alrealdyRunning)
+            if (!alreadyRunning)
             {
-                alrealdyRunning = true;
+                alreadyRunning = true;
                 OnStartRunning();
             }
 
